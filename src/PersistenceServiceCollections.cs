@@ -1,8 +1,10 @@
 using Microsoft.Extensions.Configuration;
 using Microsoft.Extensions.DependencyInjection;
+using Norrorix.Application.Interfaces.Identities;
 using Norrorix.Application.Interfaces.Masters;
 using Norrorix.Core.Interfaces.Externals;
 using Norrorix.Core.Interfaces.Identities;
+using Norrorix.DataAccess.Configurations;
 using Norrorix.DataAccess.DBConnections;
 using Norrorix.DataAccess.Repository.Master;
 using Norrorix.DataAccess.Repository.Master.Externals;
@@ -18,6 +20,8 @@ namespace Norrorix.DataAccess
     {
         public static IServiceCollection AddPersistenceServices(this IServiceCollection services, IConfiguration config)
         {
+            services.Configure<DBSettings>(config.GetSection("DBSettings"));
+
             // Scoped, so every repository resolved within one scope shares this single PostgreSQL
             // instance, along with its connection, command, parameters and transaction.
             services.AddScoped<PostgreSQL>();
@@ -29,11 +33,15 @@ namespace Norrorix.DataAccess
             services.AddScoped<IOutletRepository, OutletRepository>();
             services.AddScoped<IMeterClassRepository, MeterClassRepository>();
             services.AddScoped<IMeterRepository, MeterRepository>();
+            services.AddScoped<IPriceRepository, PriceRepository>();
 
             // The external token module and the user store share the same scoped lifetime and
             // connection as the reference-data repositories.
             services.AddScoped<ISTS_ModularRepository, STSModularRepository>();
             services.AddScoped<IUserRepository, UserRepository>();
+            services.AddScoped<IAuthCodeRepository, AuthCodeRepository>();
+            services.AddScoped<IOAuthClientRepository, OAuthClientRepository>();
+            services.AddScoped<ITokenRepository, TokenRepository>();
 
             return services;
         }

@@ -216,7 +216,7 @@ public class PostgreSQL : IDatabaseManager
             if (dbType.HasValue) param.NpgsqlDbType = dbType.Value;
 
             // --- DETECT ARRAY ---
-            if (value is Array && param is not null)
+            if (value is Array && value is not byte[] && param is not null)
             {
                 param.NpgsqlDbType = NpgsqlDbType.Array | InferPgType(value);
             }

@@ -3,6 +3,7 @@ using Norrorix.Application.Interfaces.Masters;
 using Norrorix.Core.Entities.Masters;
 using Norrorix.DataAccess.DBConnections;
 using Microsoft.Extensions.Logging;
+using Npgsql;
 using Norrorix.Utilities.Helper;
 using System.Data;
 using System.Text;
@@ -39,7 +40,7 @@ namespace Norrorix.DataAccess.Repository.Master
 
                 await db.ExecuteReaderAsync().ConfigureAwait(false);
 
-                using (var dr = db.DBReader)
+                using (var dr = db.DBReader as NpgsqlDataReader)
                 {
                     // If there is no reader or no rows, nothing is added and an empty list is
                     // returned.
@@ -171,7 +172,7 @@ namespace Norrorix.DataAccess.Repository.Master
 
             await db.ExecuteReaderAsync().ConfigureAwait(false);
 
-            using (var dr = db.DBReader)
+            using (var dr = db.DBReader as NpgsqlDataReader)
             {
                 // If nothing matches, the result is an empty list. The method does not return
                 // null.
@@ -288,7 +289,7 @@ namespace Norrorix.DataAccess.Repository.Master
 
                 await db.ExecuteReaderAsync().ConfigureAwait(false);
 
-                using (var dr = db.DBReader)
+                using (var dr = db.DBReader as NpgsqlDataReader)
                 {
                     if (dr is not null && dr.HasRows)
                     {
@@ -379,7 +380,7 @@ namespace Norrorix.DataAccess.Repository.Master
 
                 await db.ExecuteReaderAsync().ConfigureAwait(false);
 
-                using (var dr = db.DBReader)
+                using (var dr = db.DBReader as NpgsqlDataReader)
                 {
                     if (dr is not null && dr.HasRows)
                     {

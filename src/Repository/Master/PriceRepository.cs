@@ -1,12 +1,10 @@
 using System.Data;
 using System.Threading.Tasks;
-using Norrorix.Application.Dtos.Masters.Provinces;
 using Norrorix.Utilities.Helper;
 using Norrorix.Application.Dtos.Master.Price;
 using Norrorix.DataAccess.DBConnections;
 using Microsoft.Extensions.Logging;
 using Norrorix.Application.Interfaces.Masters;
-using Norrorix.Application.Dtos.Masters.Cities;
 using System.Collections.Generic;
 using Norrorix.Utilities.Extensions;
 using Norrorix.Core.Entities.Masters;

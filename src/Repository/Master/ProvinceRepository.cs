@@ -11,10 +11,8 @@ using Npgsql;
 using Norrorix.Core.Entities.Masters;
 using Norrorix.DataAccess.DBConnections;
 using Norrorix.Application.Dtos.Master.Province;
-using Norrorix.Core.Entities.Models;
 using System.Data.Common;
 using Norrorix.Utilities.Helper;
-using Norrorix.Application.Dtos.Master.Permission;
 using Norrorix.Application.Dtos.Master.City;
 
 namespace Norrorix.DataAccess.Repository.Master

@@ -6,15 +6,12 @@ using System.Text;
 using System.Threading.Tasks;
 using Microsoft.Extensions.Logging;
 using Npgsql;
-using Norrorix.Application.Dtos;
 using Norrorix.Application.Dtos.Master.Terminal;
 using Norrorix.Application.Dtos.Master.Area;
 using Norrorix.Application.Interfaces.Masters;
-using Norrorix.Application.Services;
 using Norrorix.Core.Entities.Masters;
 using Norrorix.DataAccess.DBConnections;
 using Norrorix.Utilities.Extensions;
-using Norrorix.Utilities.Filter;
 using Norrorix.Utilities.Helper;
 
 namespace Norrorix.DataAccess.Repository.Master

@@ -8,7 +8,6 @@ using Norrorix.Application.Dtos.Master.Terminal;
 using Norrorix.Application.Interfaces.Masters;
 using Norrorix.Core.Entities.Masters;
 using Norrorix.DataAccess.DBConnections;
-using Norrorix.Utilities;
 using Norrorix.Utilities.Extensions;
 using Norrorix.Utilities.Helper;
 

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Data;
 using Npgsql;
-using Norrorix.Utilities;
 using Norrorix.Utilities.Helper;
 using Microsoft.Extensions.Logging;
 using Norrorix.Core.Entities.Externals;

@@ -1,0 +1,20 @@
+namespace Norrorix.Application.Dtos.Master.Outlet;
+
+/// <summary>
+/// An outlet in a list, with its terminal area's id and name.
+/// </summary>
+public class OutletListDto
+{
+    public Guid Id { get; set; }
+    public string Name { get; set; } = string.Empty;
+    public string Floor { get; set; } = string.Empty;
+    public string UnitNo { get; set; } = string.Empty;
+    public bool Status { get; set; }
+    public string Remark { get; set; } = string.Empty;
+    public Guid TerminalAreaId { get; set; }
+    public string TerminalAreaName { get; set; } = string.Empty;
+    public string CreatedBy { get; set; } = string.Empty;
+    public DateTime CreatedDate { get; set; }
+    public string ModifiedBy { get; set; } = string.Empty;
+    public DateTime ModifiedDate { get; set; }
+}
