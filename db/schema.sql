@@ -45,3 +45,194 @@ CREATE TABLE auth.refresh_tokens (
     client_id  uuid NOT NULL REFERENCES auth.oauth_clients (id) ON DELETE CASCADE,
     expires_at timestamptz NOT NULL
 );
+
+-- master: countries, provinces and cities. Lists and details carry the joined parent's columns;
+-- create, update and delete return the number of rows they touched.
+CREATE TABLE master.country (
+    country_code      text PRIMARY KEY,
+    country_name      text NOT NULL,
+    is_active         boolean NOT NULL DEFAULT true,
+    created_by        text,
+    created_datetime  timestamptz,
+    modified_by       text,
+    modified_datetime timestamptz
+);
+
+CREATE TABLE master.province (
+    province_id       serial PRIMARY KEY,
+    province_name     text NOT NULL,
+    country_code      text NOT NULL REFERENCES master.country (country_code),
+    is_active         boolean NOT NULL DEFAULT true,
+    created_by        text,
+    created_datetime  timestamptz,
+    modified_by       text,
+    modified_datetime timestamptz
+);
+
+CREATE TABLE master.city (
+    city_id           serial PRIMARY KEY,
+    city_name         text NOT NULL,
+    province_id       integer NOT NULL REFERENCES master.province (province_id),
+    is_active         boolean NOT NULL DEFAULT true,
+    created_by        text,
+    created_datetime  timestamptz,
+    modified_by       text,
+    modified_datetime timestamptz
+);
+
+CREATE FUNCTION master.fn_country_get_all() RETURNS SETOF master.country LANGUAGE sql STABLE AS $$
+    SELECT * FROM master.country ORDER BY country_code
+$$;
+
+CREATE FUNCTION master.fn_country_get_by_code(p_code text) RETURNS SETOF master.country LANGUAGE sql STABLE AS $$
+    SELECT * FROM master.country WHERE country_code = p_code
+$$;
+
+CREATE FUNCTION master.fn_country_check_code_exists(p_code text) RETURNS boolean LANGUAGE sql STABLE AS $$
+    SELECT EXISTS (SELECT 1 FROM master.country WHERE country_code = p_code)
+$$;
+
+CREATE FUNCTION master.fn_country_lookup(p_status boolean)
+RETURNS TABLE (country_code text, country_name text, is_active boolean) LANGUAGE sql STABLE AS $$
+    SELECT c.country_code, c.country_name, c.is_active FROM master.country c
+    WHERE c.is_active = p_status ORDER BY c.country_name
+$$;
+
+CREATE FUNCTION master.fn_country_create(p_code text, p_name text, p_is_active boolean, p_current_user text)
+RETURNS integer LANGUAGE sql AS $$
+    WITH done AS (
+        INSERT INTO master.country (country_code, country_name, is_active, created_by, created_datetime)
+        VALUES (p_code, p_name, p_is_active, p_current_user, now()) RETURNING 1)
+    SELECT count(*)::integer FROM done
+$$;
+
+CREATE FUNCTION master.fn_country_update(p_code text, p_name text, p_is_active boolean, p_current_user text)
+RETURNS integer LANGUAGE sql AS $$
+    WITH done AS (
+        UPDATE master.country SET country_name = p_name, is_active = p_is_active,
+            modified_by = p_current_user, modified_datetime = now()
+        WHERE country_code = p_code RETURNING 1)
+    SELECT count(*)::integer FROM done
+$$;
+
+CREATE FUNCTION master.fn_country_delete(p_code text) RETURNS integer LANGUAGE sql AS $$
+    WITH done AS (DELETE FROM master.country WHERE country_code = p_code RETURNING 1)
+    SELECT count(*)::integer FROM done
+$$;
+
+CREATE FUNCTION master.fn_province_get_all()
+RETURNS TABLE (province_id integer, province_name text, is_active boolean, created_by text, created_datetime timestamptz,
+               modified_by text, modified_datetime timestamptz, country_code text, country_name text)
+LANGUAGE sql STABLE AS $$
+    SELECT p.province_id, p.province_name, p.is_active, p.created_by, p.created_datetime, p.modified_by, p.modified_datetime,
+           c.country_code, c.country_name
+    FROM master.province p JOIN master.country c ON c.country_code = p.country_code
+    ORDER BY p.province_id
+$$;
+
+CREATE FUNCTION master.fn_province_get_by_id(p_id integer)
+RETURNS TABLE (province_id integer, province_name text, is_active boolean, created_by text, created_datetime timestamptz,
+               modified_by text, modified_datetime timestamptz, country_code text, country_name text, country_status boolean,
+               country_created_by text, country_created_datetime timestamptz, country_modified_by text,
+               country_modified_datetime timestamptz)
+LANGUAGE sql STABLE AS $$
+    SELECT p.province_id, p.province_name, p.is_active, p.created_by, p.created_datetime, p.modified_by, p.modified_datetime,
+           c.country_code, c.country_name, c.is_active, c.created_by, c.created_datetime, c.modified_by, c.modified_datetime
+    FROM master.province p JOIN master.country c ON c.country_code = p.country_code
+    WHERE p.province_id = p_id
+$$;
+
+CREATE FUNCTION master.fn_province_check_id_exists(p_id integer) RETURNS boolean LANGUAGE sql STABLE AS $$
+    SELECT EXISTS (SELECT 1 FROM master.province WHERE province_id = p_id)
+$$;
+
+CREATE FUNCTION master.fn_province_lookup(p_status boolean, p_country_code text)
+RETURNS TABLE (province_id integer, province_name text) LANGUAGE sql STABLE AS $$
+    SELECT p.province_id, p.province_name FROM master.province p
+    WHERE p.is_active = p_status AND (p_country_code IS NULL OR p.country_code = p_country_code)
+    ORDER BY p.province_name
+$$;
+
+CREATE FUNCTION master.fn_province_create(p_id integer, p_name text, p_is_active boolean, p_country_code text, p_current_user text)
+RETURNS integer LANGUAGE sql AS $$
+    WITH done AS (
+        INSERT INTO master.province (province_id, province_name, is_active, country_code, created_by, created_datetime)
+        VALUES (COALESCE(p_id, nextval('master.province_province_id_seq')), p_name, p_is_active, p_country_code,
+                p_current_user, now()) RETURNING 1)
+    SELECT count(*)::integer FROM done
+$$;
+
+CREATE FUNCTION master.fn_province_update(p_id integer, p_name text, p_is_active boolean, p_country_code text, p_current_user text)
+RETURNS integer LANGUAGE sql AS $$
+    WITH done AS (
+        UPDATE master.province SET province_name = p_name, is_active = p_is_active, country_code = p_country_code,
+            modified_by = p_current_user, modified_datetime = now()
+        WHERE province_id = p_id RETURNING 1)
+    SELECT count(*)::integer FROM done
+$$;
+
+CREATE FUNCTION master.fn_province_delete(p_id integer) RETURNS integer LANGUAGE sql AS $$
+    WITH done AS (DELETE FROM master.province WHERE province_id = p_id RETURNING 1)
+    SELECT count(*)::integer FROM done
+$$;
+
+CREATE FUNCTION master.fn_city_get_all()
+RETURNS TABLE (city_id integer, city_name text, is_active boolean, province_id integer, province_name text, created_by text,
+               created_datetime timestamptz, modified_by text, modified_datetime timestamptz)
+LANGUAGE sql STABLE AS $$
+    SELECT c.city_id, c.city_name, c.is_active, p.province_id, p.province_name, c.created_by, c.created_datetime,
+           c.modified_by, c.modified_datetime
+    FROM master.city c JOIN master.province p ON p.province_id = c.province_id
+    ORDER BY c.city_id
+$$;
+
+CREATE FUNCTION master.fn_city_get_by_id(p_id integer)
+RETURNS TABLE (city_id integer, city_name text, is_active boolean, created_by text, created_datetime timestamptz,
+               modified_by text, modified_datetime timestamptz, province_id integer, province_name text,
+               province_status boolean, province_created_by text, province_created_datetime timestamptz,
+               province_modified_by text, province_modified_datetime timestamptz, country_code text, country_name text,
+               country_status boolean, country_created_by text, country_created_datetime timestamptz,
+               country_modified_by text, country_modified_datetime timestamptz)
+LANGUAGE sql STABLE AS $$
+    SELECT c.city_id, c.city_name, c.is_active, c.created_by, c.created_datetime, c.modified_by, c.modified_datetime,
+           p.province_id, p.province_name, p.is_active, p.created_by, p.created_datetime, p.modified_by, p.modified_datetime,
+           n.country_code, n.country_name, n.is_active, n.created_by, n.created_datetime, n.modified_by, n.modified_datetime
+    FROM master.city c
+    JOIN master.province p ON p.province_id = c.province_id
+    JOIN master.country n ON n.country_code = p.country_code
+    WHERE c.city_id = p_id
+$$;
+
+CREATE FUNCTION master.fn_city_check_id_exists(p_id integer) RETURNS boolean LANGUAGE sql STABLE AS $$
+    SELECT EXISTS (SELECT 1 FROM master.city WHERE city_id = p_id)
+$$;
+
+CREATE FUNCTION master.fn_city_lookup(p_status boolean, p_province_id integer)
+RETURNS TABLE (city_id integer, city_name text) LANGUAGE sql STABLE AS $$
+    SELECT c.city_id, c.city_name FROM master.city c
+    WHERE c.is_active = p_status AND (p_province_id IS NULL OR c.province_id = p_province_id)
+    ORDER BY c.city_name
+$$;
+
+CREATE FUNCTION master.fn_city_create(p_id integer, p_name text, p_is_active boolean, p_province_id integer, p_current_user text)
+RETURNS integer LANGUAGE sql AS $$
+    WITH done AS (
+        INSERT INTO master.city (city_id, city_name, is_active, province_id, created_by, created_datetime)
+        VALUES (COALESCE(p_id, nextval('master.city_city_id_seq')), p_name, p_is_active, p_province_id,
+                p_current_user, now()) RETURNING 1)
+    SELECT count(*)::integer FROM done
+$$;
+
+CREATE FUNCTION master.fn_city_update(p_id integer, p_name text, p_is_active boolean, p_current_user text)
+RETURNS integer LANGUAGE sql AS $$
+    WITH done AS (
+        UPDATE master.city SET city_name = p_name, is_active = p_is_active,
+            modified_by = p_current_user, modified_datetime = now()
+        WHERE city_id = p_id RETURNING 1)
+    SELECT count(*)::integer FROM done
+$$;
+
+CREATE FUNCTION master.fn_city_delete(p_id integer) RETURNS integer LANGUAGE sql AS $$
+    WITH done AS (DELETE FROM master.city WHERE city_id = p_id RETURNING 1)
+    SELECT count(*)::integer FROM done
+$$;

@@ -36,7 +36,7 @@ namespace Norrorix.DataAccess.Repository.Master
             try
             {
                 await db.OpenAsync().ConfigureAwait(false);
-                db.CommandText = "SELECT city_id, city_name, is_active, province_id, province_name, created_by, created_datetime, modified_by, modified_datetime FROM master.fn_country_get_all()";
+                db.CommandText = "SELECT city_id, city_name, is_active, province_id, province_name, created_by, created_datetime, modified_by, modified_datetime FROM master.fn_city_get_all()";
 
                 await db.ExecuteReaderAsync().ConfigureAwait(false);
 
@@ -309,8 +309,8 @@ namespace Norrorix.DataAccess.Repository.Master
                         result.ModifiedDate = ConvertHelper.NullToDateTime(dr["modified_datetime"]);
 
                         result.Province.Id = ConvertHelper.NullToInt(dr["province_id"]);
-                        result.Province.Name = ConvertHelper.NullToString(dr["country_name"]);
-                        result.Province.Status = ConvertHelper.NullToBool(dr["country_status"]);
+                        result.Province.Name = ConvertHelper.NullToString(dr["province_name"]);
+                        result.Province.Status = ConvertHelper.NullToBool(dr["province_status"]);
                         result.Province.CreatedBy = ConvertHelper.NullToString(dr["province_created_by"]);
                         result.Province.CreatedDate = ConvertHelper.NullToDateTime(dr["province_created_datetime"]);
                         result.Province.ModifiedBy = ConvertHelper.NullToString(dr["province_modified_by"]);
