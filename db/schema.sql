@@ -236,3 +236,264 @@ CREATE FUNCTION master.fn_city_delete(p_id integer) RETURNS integer LANGUAGE sql
     WITH done AS (DELETE FROM master.city WHERE city_id = p_id RETURNING 1)
     SELECT count(*)::integer FROM done
 $$;
+
+-- master: terminals, their areas, the outlets in those areas, and prices. Ids are uuids, taken as
+-- sent and made here when NULL.
+CREATE TABLE master.terminal (
+    terminal_id       uuid PRIMARY KEY,
+    name              text NOT NULL,
+    is_active         boolean NOT NULL DEFAULT true,
+    remark            text,
+    created_by        text,
+    created_datetime  timestamptz,
+    modified_by       text,
+    modified_datetime timestamptz
+);
+
+CREATE TABLE master.terminal_area (
+    terminal_area_id  uuid PRIMARY KEY,
+    terminal_id       uuid NOT NULL REFERENCES master.terminal (terminal_id),
+    name              text NOT NULL,
+    is_active         boolean NOT NULL DEFAULT true,
+    remark            text,
+    created_by        text,
+    created_datetime  timestamptz,
+    modified_by       text,
+    modified_datetime timestamptz
+);
+
+CREATE TABLE master.outlet (
+    outlet_id         uuid PRIMARY KEY,
+    terminal_area_id  uuid NOT NULL REFERENCES master.terminal_area (terminal_area_id),
+    name              text NOT NULL,
+    floor             text,
+    unit_no           text,
+    is_active         boolean NOT NULL DEFAULT true,
+    remark            text,
+    created_by        text,
+    created_datetime  timestamptz,
+    modified_by       text,
+    modified_datetime timestamptz
+);
+
+CREATE TABLE master.price (
+    id                uuid PRIMARY KEY,
+    name              text NOT NULL,
+    is_active         boolean NOT NULL DEFAULT true,
+    remark            text,
+    base_price        numeric NOT NULL DEFAULT 0,
+    admin_fee         numeric NOT NULL DEFAULT 0,
+    other_fee         numeric NOT NULL DEFAULT 0,
+    created_by        text,
+    created_datetime  timestamptz,
+    modified_by       text,
+    modified_datetime timestamptz
+);
+
+CREATE FUNCTION master.fn_terminal_get_by_id(p_id uuid) RETURNS SETOF master.terminal LANGUAGE sql STABLE AS $$
+    SELECT * FROM master.terminal WHERE terminal_id = p_id
+$$;
+
+CREATE FUNCTION master.fn_terminal_check_id_exists(p_id uuid) RETURNS boolean LANGUAGE sql STABLE AS $$
+    SELECT EXISTS (SELECT 1 FROM master.terminal WHERE terminal_id = p_id)
+$$;
+
+CREATE FUNCTION master.fn_terminal_check_name_exists(p_name citext) RETURNS boolean LANGUAGE sql STABLE AS $$
+    SELECT EXISTS (SELECT 1 FROM master.terminal WHERE name::citext = p_name)
+$$;
+
+CREATE FUNCTION master.fn_terminal_lookup(p_status boolean) RETURNS TABLE (terminal_id uuid, name text)
+LANGUAGE sql STABLE AS $$
+    SELECT t.terminal_id, t.name FROM master.terminal t WHERE t.is_active = p_status ORDER BY t.name
+$$;
+
+CREATE FUNCTION master.fn_terminal_create(p_id uuid, p_name text, p_is_active boolean, p_remark text, p_current_user text)
+RETURNS integer LANGUAGE sql AS $$
+    WITH done AS (
+        INSERT INTO master.terminal (terminal_id, name, is_active, remark, created_by, created_datetime)
+        VALUES (COALESCE(p_id, gen_random_uuid()), p_name, p_is_active, p_remark, p_current_user, now()) RETURNING 1)
+    SELECT count(*)::integer FROM done
+$$;
+
+CREATE FUNCTION master.fn_terminal_update(p_id uuid, p_name text, p_is_active boolean, p_remark text, p_current_user text)
+RETURNS integer LANGUAGE sql AS $$
+    WITH done AS (
+        UPDATE master.terminal SET name = p_name, is_active = p_is_active, remark = p_remark,
+            modified_by = p_current_user, modified_datetime = now()
+        WHERE terminal_id = p_id RETURNING 1)
+    SELECT count(*)::integer FROM done
+$$;
+
+CREATE FUNCTION master.fn_terminal_delete(p_id uuid) RETURNS integer LANGUAGE sql AS $$
+    WITH done AS (DELETE FROM master.terminal WHERE terminal_id = p_id RETURNING 1)
+    SELECT count(*)::integer FROM done
+$$;
+
+CREATE FUNCTION master.fn_terminal_area_get_all()
+RETURNS TABLE (terminal_area_id uuid, name text, remark text, terminal_id uuid, terminal_name text, created_by text,
+               created_datetime timestamptz, modified_by text, modified_datetime timestamptz)
+LANGUAGE sql STABLE AS $$
+    SELECT a.terminal_area_id, a.name, a.remark, t.terminal_id, t.name, a.created_by, a.created_datetime,
+           a.modified_by, a.modified_datetime
+    FROM master.terminal_area a JOIN master.terminal t ON t.terminal_id = a.terminal_id
+    ORDER BY a.name, a.terminal_area_id
+$$;
+
+CREATE FUNCTION master.fn_terminal_area_get_by_id(p_id uuid)
+RETURNS TABLE (terminal_area_id uuid, name text, is_active boolean, remark text, created_by text, created_datetime timestamptz,
+               modified_by text, modified_datetime timestamptz, terminal_id uuid, terminal_name text, terminal_status boolean,
+               terminal_remark text, terminal_created_by text, terminal_created_datetime timestamptz,
+               terminal_modified_by text, terminal_modified_datetime timestamptz)
+LANGUAGE sql STABLE AS $$
+    SELECT a.terminal_area_id, a.name, a.is_active, a.remark, a.created_by, a.created_datetime, a.modified_by,
+           a.modified_datetime, t.terminal_id, t.name, t.is_active, t.remark, t.created_by, t.created_datetime,
+           t.modified_by, t.modified_datetime
+    FROM master.terminal_area a JOIN master.terminal t ON t.terminal_id = a.terminal_id
+    WHERE a.terminal_area_id = p_id
+$$;
+
+CREATE FUNCTION master.fn_terminal_area_check_id_exists(p_id uuid) RETURNS boolean LANGUAGE sql STABLE AS $$
+    SELECT EXISTS (SELECT 1 FROM master.terminal_area WHERE terminal_area_id = p_id)
+$$;
+
+CREATE FUNCTION master.fn_terminal_area_lookup(p_status boolean, p_terminal_id uuid)
+RETURNS TABLE (terminal_area_id uuid, name text) LANGUAGE sql STABLE AS $$
+    SELECT a.terminal_area_id, a.name FROM master.terminal_area a
+    WHERE a.is_active = p_status AND (p_terminal_id IS NULL OR a.terminal_id = p_terminal_id)
+    ORDER BY a.name
+$$;
+
+CREATE FUNCTION master.fn_terminal_area_create(p_id uuid, p_terminal_id uuid, p_name text, p_is_active boolean, p_remark text,
+                                               p_current_user text)
+RETURNS integer LANGUAGE sql AS $$
+    WITH done AS (
+        INSERT INTO master.terminal_area (terminal_area_id, terminal_id, name, is_active, remark, created_by, created_datetime)
+        VALUES (COALESCE(p_id, gen_random_uuid()), p_terminal_id, p_name, p_is_active, p_remark, p_current_user, now())
+        RETURNING 1)
+    SELECT count(*)::integer FROM done
+$$;
+
+CREATE FUNCTION master.fn_terminal_area_update(p_id uuid, p_name text, p_is_active boolean, p_remark text, p_current_user text)
+RETURNS integer LANGUAGE sql AS $$
+    WITH done AS (
+        UPDATE master.terminal_area SET name = p_name, is_active = p_is_active, remark = p_remark,
+            modified_by = p_current_user, modified_datetime = now()
+        WHERE terminal_area_id = p_id RETURNING 1)
+    SELECT count(*)::integer FROM done
+$$;
+
+CREATE FUNCTION master.fn_terminal_area_delete(p_id uuid) RETURNS integer LANGUAGE sql AS $$
+    WITH done AS (DELETE FROM master.terminal_area WHERE terminal_area_id = p_id RETURNING 1)
+    SELECT count(*)::integer FROM done
+$$;
+
+CREATE FUNCTION master.fn_outlet_get_all()
+RETURNS TABLE (outlet_id uuid, name text, floor text, unit_no text, is_active boolean, remark text, created_by text,
+               created_datetime timestamptz, modified_by text, modified_datetime timestamptz, terminal_area_id uuid,
+               terminal_area_name text)
+LANGUAGE sql STABLE AS $$
+    SELECT o.outlet_id, o.name, o.floor, o.unit_no, o.is_active, o.remark, o.created_by, o.created_datetime,
+           o.modified_by, o.modified_datetime, a.terminal_area_id, a.name
+    FROM master.outlet o JOIN master.terminal_area a ON a.terminal_area_id = o.terminal_area_id
+    ORDER BY o.name, o.outlet_id
+$$;
+
+CREATE FUNCTION master.fn_outlet_get_by_id(p_id uuid)
+RETURNS TABLE (outlet_id uuid, name text, floor text, unit_no text, is_active boolean, remark text, created_by text,
+               created_datetime timestamptz, modified_by text, modified_datetime timestamptz, terminal_area_id uuid,
+               terminal_id uuid, terminal_area_name text, terminal_area_status boolean, terminal_area_remark text,
+               terminal_area_created_by text, terminal_area_created_datetime timestamptz, terminal_area_modified_by text,
+               terminal_area_modified_datetime timestamptz)
+LANGUAGE sql STABLE AS $$
+    SELECT o.outlet_id, o.name, o.floor, o.unit_no, o.is_active, o.remark, o.created_by, o.created_datetime,
+           o.modified_by, o.modified_datetime, a.terminal_area_id, a.terminal_id, a.name, a.is_active, a.remark,
+           a.created_by, a.created_datetime, a.modified_by, a.modified_datetime
+    FROM master.outlet o JOIN master.terminal_area a ON a.terminal_area_id = o.terminal_area_id
+    WHERE o.outlet_id = p_id
+$$;
+
+CREATE FUNCTION master.fn_outlet_check_id_exists(p_id uuid) RETURNS boolean LANGUAGE sql STABLE AS $$
+    SELECT EXISTS (SELECT 1 FROM master.outlet WHERE outlet_id = p_id)
+$$;
+
+CREATE FUNCTION master.fn_outlet_lookup(p_status boolean, p_outlet_id uuid)
+RETURNS TABLE (outlet_id uuid, name text) LANGUAGE sql STABLE AS $$
+    SELECT o.outlet_id, o.name FROM master.outlet o
+    WHERE o.is_active = p_status AND (p_outlet_id IS NULL OR o.outlet_id = p_outlet_id)
+    ORDER BY o.name
+$$;
+
+CREATE FUNCTION master.fn_outlet_create(p_id uuid, p_terminal_area_id uuid, p_name text, p_floor text, p_unit_no text,
+                                        p_is_active boolean, p_remark text, p_current_user text)
+RETURNS integer LANGUAGE sql AS $$
+    WITH done AS (
+        INSERT INTO master.outlet (outlet_id, terminal_area_id, name, floor, unit_no, is_active, remark, created_by,
+                                   created_datetime)
+        VALUES (COALESCE(p_id, gen_random_uuid()), p_terminal_area_id, p_name, p_floor, p_unit_no, p_is_active, p_remark,
+                p_current_user, now())
+        RETURNING 1)
+    SELECT count(*)::integer FROM done
+$$;
+
+CREATE FUNCTION master.fn_outlet_update(p_id uuid, p_name text, p_floor text, p_unit_no text, p_is_active boolean, p_remark text,
+                                        p_current_user text)
+RETURNS integer LANGUAGE sql AS $$
+    WITH done AS (
+        UPDATE master.outlet SET name = p_name, floor = p_floor, unit_no = p_unit_no, is_active = p_is_active,
+            remark = p_remark, modified_by = p_current_user, modified_datetime = now()
+        WHERE outlet_id = p_id RETURNING 1)
+    SELECT count(*)::integer FROM done
+$$;
+
+CREATE FUNCTION master.fn_outlet_delete(p_id uuid) RETURNS integer LANGUAGE sql AS $$
+    WITH done AS (DELETE FROM master.outlet WHERE outlet_id = p_id RETURNING 1)
+    SELECT count(*)::integer FROM done
+$$;
+
+CREATE FUNCTION master.fn_price_get_all()
+RETURNS TABLE (id uuid, name text, base_price numeric, admin_fee numeric, other_fee numeric, is_active boolean,
+               created_by text, created_datetime timestamptz, modified_by text, modified_datetime timestamptz)
+LANGUAGE sql STABLE AS $$
+    SELECT p.id, p.name, p.base_price, p.admin_fee, p.other_fee, p.is_active, p.created_by, p.created_datetime,
+           p.modified_by, p.modified_datetime
+    FROM master.price p ORDER BY p.name, p.id
+$$;
+
+CREATE FUNCTION master.fn_price_get_by_id(p_id uuid) RETURNS SETOF master.price LANGUAGE sql STABLE AS $$
+    SELECT * FROM master.price WHERE id = p_id
+$$;
+
+CREATE FUNCTION master.fn_price_check_id_exists(p_id uuid) RETURNS boolean LANGUAGE sql STABLE AS $$
+    SELECT EXISTS (SELECT 1 FROM master.price WHERE id = p_id)
+$$;
+
+CREATE FUNCTION master.fn_price_lookup(p_status boolean)
+RETURNS TABLE (id uuid, name text, base_price numeric, admin_fee numeric, other_fee numeric) LANGUAGE sql STABLE AS $$
+    SELECT p.id, p.name, p.base_price, p.admin_fee, p.other_fee FROM master.price p
+    WHERE p.is_active = p_status ORDER BY p.name
+$$;
+
+CREATE FUNCTION master.fn_price_create(p_id uuid, p_name text, p_is_active boolean, p_base_price numeric, p_admin_fee numeric,
+                                       p_other_fee numeric, p_remark text, p_current_user text)
+RETURNS integer LANGUAGE sql AS $$
+    WITH done AS (
+        INSERT INTO master.price (id, name, is_active, base_price, admin_fee, other_fee, remark, created_by, created_datetime)
+        VALUES (COALESCE(p_id, gen_random_uuid()), p_name, p_is_active, p_base_price, p_admin_fee, p_other_fee, p_remark,
+                p_current_user, now())
+        RETURNING 1)
+    SELECT count(*)::integer FROM done
+$$;
+
+CREATE FUNCTION master.fn_price_update(p_id uuid, p_name text, p_is_active boolean, p_current_user text)
+RETURNS integer LANGUAGE sql AS $$
+    WITH done AS (
+        UPDATE master.price SET name = p_name, is_active = p_is_active, modified_by = p_current_user,
+            modified_datetime = now()
+        WHERE id = p_id RETURNING 1)
+    SELECT count(*)::integer FROM done
+$$;
+
+CREATE FUNCTION master.fn_price_delete(p_id uuid) RETURNS integer LANGUAGE sql AS $$
+    WITH done AS (DELETE FROM master.price WHERE id = p_id RETURNING 1)
+    SELECT count(*)::integer FROM done
+$$;

@@ -44,13 +44,17 @@ namespace Norrorix.DataAccess.Repository.Master
                 db.CommandText = @"SELECT 
                                         outlet_id, 
                                         name, 
+                                        floor, 
+                                        unit_no, 
+                                        is_active, 
+                                        remark, 
                                         created_by, 
                                         created_datetime, 
                                         modified_by, 
                                         modified_datetime, 
                                         terminal_area_id, 
                                         terminal_area_name
-                                        FROM master.fn_terminal_area_get_all()";
+                                        FROM master.fn_outlet_get_all()";
 
                 await db.ExecuteReaderAsync().ConfigureAwait(false);
                 // The reader is cast with as. A reader of another type would give null, and

@@ -293,7 +293,7 @@ public class PriceRepository : IPriceRepository
         try
         {
             await db.OpenAsync().ConfigureAwait(false);
-            db.CommandText = "SELECT * FROM master.fn_city_check_id_exists(@p_id)";
+            db.CommandText = "SELECT * FROM master.fn_price_check_id_exists(@p_id)";
             db.AddParameter("@p_id", priceId);
 
             object result = await db.ExecuteScalarAsync().ConfigureAwait(false);
@@ -361,7 +361,7 @@ public class PriceRepository : IPriceRepository
             // The transaction is opened before the command is set up, so the commit or the
             // rollback covers the function call.
             await db.BeginTransactionAsync().ConfigureAwait(false);
-            db.CommandText = "SELECT master.fn_price_create(@p_id, @p_name, @p_status, @p_province_id, @p_current_user)";
+            db.CommandText = "SELECT master.fn_price_create(@p_id, @p_name, @p_status, @p_base_price, @p_admin_fee, @p_other_fee, @p_remark, @p_current_user)";
             db.AddParameter("@p_id", data.Id.ToDBNull());
             db.AddParameter("@p_name", data.Name.ToDBNull());
             db.AddParameter("@p_status", data.Status.ToDBNull());

@@ -47,7 +47,7 @@ namespace Norrorix.DataAccess.Repository.Master
             try
             {
                 await db.OpenAsync().ConfigureAwait(false);
-                db.CommandText = "SELECT terminal_area_id, name, terminal_id, terminal_name, created_by, created_datetime, modified_by, modified_datetime FROM master.fn_terminal_area_get_all()";
+                db.CommandText = "SELECT terminal_area_id, name, remark, terminal_id, terminal_name, created_by, created_datetime, modified_by, modified_datetime FROM master.fn_terminal_area_get_all()";
                 // The reader is taken from the shared db object once the command has run. The
                 // using block disposes of it even when reading throws.
                 await db.ExecuteReaderAsync().ConfigureAwait(false);
@@ -123,7 +123,7 @@ namespace Norrorix.DataAccess.Repository.Master
             // An empty Guid counts the same as null here, so a caller that sends Guid.Empty gets
             // no terminal filter at all, not a filter that matches nothing.
             if (terminalId.HasValue && terminalId.Value != Guid.Empty) { whereClauses.Add("t.terminal_id = @terminalId"); db.AddParameter("@terminalId", terminalId); }
-            if (!string.IsNullOrWhiteSpace(terminalName)) { whereClauses.Add("t.terminal_name ILIKE @terminalName"); db.AddParameter("@terminalName", "%" + terminalName + "%"); }
+            if (!string.IsNullOrWhiteSpace(terminalName)) { whereClauses.Add("t.name ILIKE @terminalName"); db.AddParameter("@terminalName", "%" + terminalName + "%"); }
 
             var sql = new StringBuilder("SELECT a.terminal_area_id, a.name, a.is_active, a.remark, t.terminal_id, t.name as terminal_name, a.created_by, a.created_datetime, a.modified_by, a.modified_datetime FROM master.terminal_area a INNER JOIN master.terminal t ON a.terminal_id = t.terminal_id");
             // WHERE is added only when at least one filter is present. The fragments are joined
@@ -218,7 +218,7 @@ namespace Norrorix.DataAccess.Repository.Master
                 if (!string.IsNullOrWhiteSpace(remark)) { whereClauses.Add("a.remark ILIKE @remark"); db.AddParameter("@remark", "%" + remark + "%"); }
                 // As in GetPagedAsync, Guid.Empty is treated as no terminal filter.
                 if (TerminalId.HasValue && TerminalId.Value != Guid.Empty) { whereClauses.Add("t.terminal_id = @terminalId"); db.AddParameter("@terminalId", TerminalId); }
-                if (!string.IsNullOrWhiteSpace(terminalName)) { whereClauses.Add("t.terminal_name ILIKE @terminalName"); db.AddParameter("@terminalName", "%" + terminalName + "%"); }
+                if (!string.IsNullOrWhiteSpace(terminalName)) { whereClauses.Add("t.name ILIKE @terminalName"); db.AddParameter("@terminalName", "%" + terminalName + "%"); }
 
                 var sql = new StringBuilder("SELECT COUNT(*) FROM master.terminal_area a INNER JOIN master.terminal t ON t.terminal_id = a.terminal_id");
 
