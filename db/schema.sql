@@ -497,3 +497,92 @@ CREATE FUNCTION master.fn_price_delete(p_id uuid) RETURNS integer LANGUAGE sql A
     WITH done AS (DELETE FROM master.price WHERE id = p_id RETURNING 1)
     SELECT count(*)::integer FROM done
 $$;
+
+-- master: meter classes, meters, and STS modules with their key records.
+CREATE TABLE master.meter_class (
+    meter_class_id    serial PRIMARY KEY,
+    meter_class_name  text NOT NULL,
+    meter_class_unit  text,
+    created_by        text,
+    created_datetime  timestamptz,
+    modified_by       text,
+    modified_datetime timestamptz
+);
+
+CREATE TABLE master.meter (
+    meter_id            serial PRIMARY KEY,
+    meter_no            text NOT NULL UNIQUE,
+    type                integer NOT NULL,
+    meter_class_id      integer NOT NULL REFERENCES master.meter_class (meter_class_id),
+    model               text,
+    krn                 integer,
+    mno                 text,
+    mno_no_check        bigint,
+    sgc                 text,
+    used_sgc            text,
+    used_voltage_ampere double precision,
+    ti                  integer,
+    status              integer NOT NULL,
+    tag                 text,
+    location            text,
+    description         text,
+    created_by          text,
+    created_datetime    timestamptz,
+    modified_by         text,
+    modified_datetime   timestamptz
+);
+
+CREATE TABLE master.sts_modular (
+    modular_id        serial PRIMARY KEY,
+    modular_number    integer NOT NULL,
+    modular_str       text,
+    modular_port_name text,
+    sgc               integer NOT NULL
+);
+
+CREATE TABLE master.sts_kmf (
+    kmf_id     serial PRIMARY KEY,
+    modular_id integer NOT NULL REFERENCES master.sts_modular (modular_id) ON DELETE CASCADE,
+    kmf_str    text
+);
+
+CREATE FUNCTION master.fn_meter_class_get_all()
+RETURNS TABLE (meter_class_id integer, meter_class_name text, meter_class_unit text) LANGUAGE sql STABLE AS $$
+    SELECT c.meter_class_id, c.meter_class_name, c.meter_class_unit FROM master.meter_class c ORDER BY c.meter_class_id
+$$;
+
+CREATE FUNCTION master.fn_meter_class_get_by_id(p_id integer) RETURNS SETOF master.meter_class LANGUAGE sql STABLE AS $$
+    SELECT * FROM master.meter_class WHERE meter_class_id = p_id
+$$;
+
+CREATE FUNCTION master.fn_meter_class_check_id_exists(p_id integer) RETURNS boolean LANGUAGE sql STABLE AS $$
+    SELECT EXISTS (SELECT 1 FROM master.meter_class WHERE meter_class_id = p_id)
+$$;
+
+CREATE FUNCTION master.fn_meter_get_by_no(p_meter_no text)
+RETURNS TABLE (meter_id integer, type integer, meter_class_id integer, model text, krn integer, mno text, mno_no_check bigint,
+               sgc text, used_sgc text, used_voltage_ampere double precision, ti integer, status integer, tag text,
+               location text, description text, created_by text, created_datetime timestamptz, modified_by text,
+               modified_datetime timestamptz)
+LANGUAGE sql STABLE AS $$
+    SELECT m.meter_id, m.type, m.meter_class_id, m.model, m.krn, m.mno, m.mno_no_check, m.sgc, m.used_sgc,
+           m.used_voltage_ampere, m.ti, m.status, m.tag, m.location, m.description, m.created_by, m.created_datetime,
+           m.modified_by, m.modified_datetime
+    FROM master.meter m WHERE m.meter_no = p_meter_no
+$$;
+
+-- One row per key record with the module's columns repeated; a module without records gives one
+-- row whose kmf_id is NULL.
+CREATE FUNCTION master.fn_sts_modular_get_by_sgc(p_sgc text)
+RETURNS TABLE (modular_id integer, modular_number integer, modular_str text, modular_port_name text, kmf_id integer,
+               kmf_str text)
+LANGUAGE sql STABLE AS $$
+    SELECT m.modular_id, m.modular_number, m.modular_str, m.modular_port_name, k.kmf_id, k.kmf_str
+    FROM master.sts_modular m LEFT JOIN master.sts_kmf k ON k.modular_id = m.modular_id
+    WHERE m.sgc::text = p_sgc
+    ORDER BY m.modular_id, k.kmf_id
+$$;
+
+CREATE FUNCTION master.fn_sts_modular_check_by_sgc(p_sgc integer) RETURNS boolean LANGUAGE sql STABLE AS $$
+    SELECT EXISTS (SELECT 1 FROM master.sts_modular WHERE sgc = p_sgc)
+$$;

@@ -75,7 +75,7 @@ namespace Norrorix.DataAccess.Repository.Master
                         CreatedBy = ConvertHelper.NullToString(dataReader["created_by"]),
                         CreatedDate = ConvertHelper.NullToDateTime(dataReader["created_datetime"]),
                         ModifiedBy = ConvertHelper.NullToString(dataReader["modified_by"]),
-                        ModifiedDate = ConvertHelper.NullToDateTime(dataReader["created_datetime"]),
+                        ModifiedDate = ConvertHelper.NullToDateTime(dataReader["modified_datetime"]),
                     };
                 }
                 // The reader is closed here, before returning, so the shared connection object can

@@ -57,7 +57,7 @@ namespace Norrorix.DataAccess.Repository.Master.Externals
                             {
                                 currentModular = new STS_Modular
                                 {
-                                    Id = ConvertHelper.NullToInt(dr["modular_number"]),
+                                    Id = ConvertHelper.NullToInt(dr["modular_id"]),
                                     Number = ConvertHelper.NullToInt(dr["modular_number"]),
                                     ModularStr = ConvertHelper.NullToString(dr["modular_str"]),
                                     PortName = ConvertHelper.NullToString(dr["modular_port_name"]),
