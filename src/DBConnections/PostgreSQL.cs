@@ -202,7 +202,7 @@ public class PostgreSQL : IDatabaseManager
     /// <summary>
     /// An explicit dbType is applied first, but any array value overrides it with Array combined
     /// with the element type from InferPgType. For example, a Guid[] becomes Array | Uuid and an
-    /// int[] becomes Array | Integer.
+    /// int[] becomes Array | Integer. A byte[] is not treated as an array: it is sent as bytea.
     /// </summary>
     public void AddParameter(string name, NpgsqlDbType? dbType, object value)
     {
