@@ -32,7 +32,7 @@ public static class ConvertHelper
     /// </summary>
     public static object IntToDBNull(this int value) => value == 0 ? DBNull.Value : value;
 
-    public static object IntToDBNull(int? value) => value.HasValue ? IntToDBNull(value.Value) : DBNull.Value;
+    public static object IntToDBNull(this int? value) => value.HasValue ? IntToDBNull(value.Value) : DBNull.Value;
 
     /// <summary>
     /// Null, and a blank string unless blankAsNull is false, is sent as DBNull.
@@ -40,5 +40,8 @@ public static class ConvertHelper
     public static object StringToDBNull(this string? value, bool blankAsNull = true) =>
         value is null || (blankAsNull && string.IsNullOrWhiteSpace(value)) ? DBNull.Value : value;
 
+    /// <summary>
+    /// A bool always has a value, so it is sent as it is.
+    /// </summary>
     public static object BoolToDbNull(this bool value) => value;
 }
