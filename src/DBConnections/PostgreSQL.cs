@@ -56,6 +56,7 @@ public class PostgreSQL : IDatabaseManager
             }
             catch
             {
+                throw;
             }
         }
     }
@@ -165,7 +166,7 @@ public class PostgreSQL : IDatabaseManager
         NpgsqlParameter param = new()
         {
             ParameterName = name,
-            Value = value!,
+            Value = value ?? DBNull.Value,
         };
 
         DBCommand.Parameters.Add(param);
@@ -192,7 +193,7 @@ public class PostgreSQL : IDatabaseManager
         if (DBCommand.Parameters.Contains(name))
             return;
 
-        var param = new NpgsqlParameter(name, value!)
+        var param = new NpgsqlParameter(name, isNullable ? value ?? DBNull.Value : value!)
         {
             NpgsqlDbType = dbType
         };
@@ -261,7 +262,8 @@ public class PostgreSQL : IDatabaseManager
 
     /// <summary>
     /// Runs with or without a transaction and returns the first column of the first row as an
-    /// object. The parameters are cleared whether or not the call succeeds.
+    /// object, or null without running anything when the connection is Closed or Broken. The
+    /// parameters are cleared whether or not the call succeeds.
     /// </summary>
     public async Task<object?> ExecuteScalarAsync(CancellationToken cancellationToken = default)
     {
@@ -270,7 +272,7 @@ public class PostgreSQL : IDatabaseManager
         try
         {
             if (DBConnection == null ||
-                DBConnection.State != ConnectionState.Closed ||
+                DBConnection.State != ConnectionState.Closed &&
                 DBConnection.State != ConnectionState.Broken)
                 scalar = await DBCommand.ExecuteScalarAsync(cancellationToken);
         }
@@ -293,7 +295,7 @@ public class PostgreSQL : IDatabaseManager
         try
         {
             if (DBConnection == null ||
-                DBConnection.State != ConnectionState.Closed ||
+                DBConnection.State != ConnectionState.Closed &&
                 DBConnection?.State != ConnectionState.Broken)
                 scalar = DBCommand?.ExecuteScalar();
         }

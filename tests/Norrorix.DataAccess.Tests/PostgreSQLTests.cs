@@ -1,4 +1,5 @@
 using System.Data;
+using Microsoft.Extensions.Configuration;
 using Norrorix.Application.Interfaces.Identities;
 using Norrorix.Application.Interfaces.Masters;
 using Norrorix.Core.Interfaces.Externals;
@@ -131,6 +132,21 @@ public class PostgreSQLTests
     }
 
     [Fact]
+    public void OpenFailsWhenTheServerCannotBeReached()
+    {
+        var config = new ConfigurationBuilder().AddInMemoryCollection(new Dictionary<string, string?>
+        {
+            ["DBSettings:DefaultConnectionString"] = "Host=localhost;Port=1;Database=norrorix_test;Username=postgres;Password=postgres"
+        }).Build();
+        using var provider = new ServiceCollection().AddLogging().AddPersistenceServices(config).BuildServiceProvider();
+        using var scope = provider.CreateScope();
+        var db = scope.Get<PostgreSQL>();
+
+        Assert.ThrowsAny<NpgsqlException>(() => db.Open());
+        Assert.NotEqual(ConnectionState.Open, db.DBConnection.State);
+    }
+
+    [Fact]
     public async Task TypedParametersSendNullsArraysAndBytea()
     {
         using var scope = TestHost.Scope();
@@ -139,6 +155,8 @@ public class PostgreSQLTests
 
         db.CommandText = "SELECT @n IS NULL AND pg_typeof(@n) = 'integer'::regtype";
         db.AddParameter("@n", NpgsqlDbType.Integer, null!);
+        Assert.Equal(true, await db.ExecuteScalarAsync());
+        db.AddParameter("@n", NpgsqlDbType.Integer, null!, true);
         Assert.Equal(true, await db.ExecuteScalarAsync());
 
         db.CommandText = "SELECT @v";
