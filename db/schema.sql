@@ -484,11 +484,12 @@ RETURNS integer LANGUAGE sql AS $$
     SELECT count(*)::integer FROM done
 $$;
 
-CREATE FUNCTION master.fn_price_update(p_id uuid, p_name text, p_is_active boolean, p_current_user text)
+CREATE FUNCTION master.fn_price_update(p_id uuid, p_name text, p_is_active boolean, p_base_price numeric, p_admin_fee numeric,
+                                       p_other_fee numeric, p_remark text, p_current_user text)
 RETURNS integer LANGUAGE sql AS $$
     WITH done AS (
-        UPDATE master.price SET name = p_name, is_active = p_is_active, modified_by = p_current_user,
-            modified_datetime = now()
+        UPDATE master.price SET name = p_name, is_active = p_is_active, base_price = p_base_price, admin_fee = p_admin_fee,
+            other_fee = p_other_fee, remark = p_remark, modified_by = p_current_user, modified_datetime = now()
         WHERE id = p_id RETURNING 1)
     SELECT count(*)::integer FROM done
 $$;

@@ -293,9 +293,10 @@ public class TerminalTests
         Assert.Equal((id, 10.5m, 1.25m, 0.75m), (lookup.Id, lookup.BasePrice, lookup.AdminFee, lookup.OtherFee));
         Assert.Equal([inactive], (await prices.GetLookupItemsAsync(false)).Where(p => p.Name.Contains(token)).Select(p => p.Id));
 
-        Assert.Equal(1, await prices.UpdateAsync(new Price { Id = id, Name = $"New tariff {token}", Status = false, ModifiedBy = "editor" }, Guid.Empty));
+        Assert.Equal(1, await prices.UpdateAsync(new Price { Id = id, Name = $"New tariff {token}", Status = false, BasePrice = 12m, Adminfee = 2m, OtherFee = 0.5m, Remark = "per kVA", ModifiedBy = "editor" }, Guid.Empty));
         var updated = await prices.GetByIdAsync(id);
-        Assert.Equal(($"New tariff {token}", false, "editor", 10.5m), (updated.Name, updated.Status, updated.ModifiedBy, updated.BasePrice));
+        Assert.Equal(($"New tariff {token}", false, "editor", 12m, 2m, 0.5m, "per kVA"),
+            (updated.Name, updated.Status, updated.ModifiedBy, updated.BasePrice, updated.AdminFee, updated.OtherFee, updated.Remark));
 
         Assert.Equal(1, await prices.DeleteAsync(new Price { Id = id }, Guid.Empty));
         Assert.False(await prices.CheckIdExistsAsync(id));

@@ -398,10 +398,14 @@ public class PriceRepository : IPriceRepository
             int result = 0;
             await db.OpenAsync().ConfigureAwait(false);
             await db.BeginTransactionAsync().ConfigureAwait(false);
-            db.CommandText = "SELECT master.fn_price_update(@p_id, @p_name, @p_is_active, @p_current_user)";
+            db.CommandText = "SELECT master.fn_price_update(@p_id, @p_name, @p_is_active, @p_base_price, @p_admin_fee, @p_other_fee, @p_remark, @p_current_user)";
             db.AddParameter("@p_id", data.Id.ToDBNull());
             db.AddParameter("@p_name", data.Name.ToDBNull());
             db.AddParameter("@p_is_active", data.Status.ToDBNull());
+            db.AddParameter("@p_base_price", data.BasePrice);
+            db.AddParameter("@p_admin_fee", data.Adminfee);
+            db.AddParameter("@p_other_fee", data.OtherFee);
+            db.AddParameter("@p_remark", data.Remark.ToDBNull());
             db.AddParameter("@p_current_user", data.ModifiedBy.ToDBNull());
 
             var insertResult = await db.ExecuteScalarAsync().ConfigureAwait(false);
