@@ -102,7 +102,7 @@ namespace Norrorix.DataAccess.Repository.Master
             Guid? id, string name, string floor, string unitNo, bool? status, string remark,
             Guid? terminalAreaId, string terminalAreaName)
         {
-            List<OutletListDto> cities = [];
+            List<OutletListDto> outlets = [];
             await db.OpenAsync().ConfigureAwait(false);
 
             // Each filter adds its clause and its parameter together. A parameter is only bound
@@ -218,7 +218,7 @@ namespace Norrorix.DataAccess.Repository.Master
                             ModifiedBy = dr.GetString("modified_by"),
                             ModifiedDate = dr.GetDateTime("modified_datetime", DateTime.MinValue),
                         };
-                        cities.Add(item);
+                        outlets.Add(item);
                     }
                 }
                 if (!dr.IsClosed)
@@ -226,7 +226,7 @@ namespace Norrorix.DataAccess.Repository.Master
                     await dr.CloseAsync().ConfigureAwait(false);
                 }
             }
-            return cities;
+            return outlets;
         }
 
         /// <summary>

@@ -99,7 +99,7 @@ public class PriceRepository : IPriceRepository
         string name,
         bool? status)
     {
-        var cities = new List<PriceListDto>();
+        var prices = new List<PriceListDto>();
 
         await db.OpenAsync().ConfigureAwait(false);
 
@@ -181,13 +181,13 @@ public class PriceRepository : IPriceRepository
                         ModifiedBy = dr["modified_by"].NullToString(),
                         ModifiedDate = dr["modified_datetime"].NullToDateTime(DateTime.MinValue),
                     };
-                    cities.Add(item);
+                    prices.Add(item);
                 }
             }
             if (!dr.IsClosed)
                 await dr.CloseAsync().ConfigureAwait(false);
         }
-        return cities;
+        return prices;
     }
 
     /// <summary>

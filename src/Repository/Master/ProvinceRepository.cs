@@ -49,18 +49,18 @@ namespace Norrorix.DataAccess.Repository.Master
                     {
                         while (await dr.ReadAsync().ConfigureAwait(false))
                         {
-                            var loginLog = new ProvinceListDto();
-                            loginLog.Id = ConvertHelper.NullToInt(dr["province_id"]);
-                            loginLog.Name = ConvertHelper.NullToString(dr["province_name"]);
+                            var provinceItem = new ProvinceListDto();
+                            provinceItem.Id = ConvertHelper.NullToInt(dr["province_id"]);
+                            provinceItem.Name = ConvertHelper.NullToString(dr["province_name"]);
                             // A null is_active is read as inactive.
-                            loginLog.Status = ConvertHelper.NullToBool(dr["is_active"], false);
-                            loginLog.CountryCode = ConvertHelper.NullToString(dr["country_code"]);
-                            loginLog.CountryName = ConvertHelper.NullToString(dr["country_name"]);
-                            loginLog.CreatedBy = ConvertHelper.NullToString(dr["created_by"]);
-                            loginLog.CreatedDate = ConvertHelper.NullToDateTime(dr["created_datetime"], DateTime.MinValue);
-                            loginLog.ModifiedBy = ConvertHelper.NullToString(dr["modified_by"]);
-                            loginLog.ModifiedDate = ConvertHelper.NullToDateTime(dr["modified_datetime"], DateTime.MinValue);
-                            result.Add(loginLog);
+                            provinceItem.Status = ConvertHelper.NullToBool(dr["is_active"], false);
+                            provinceItem.CountryCode = ConvertHelper.NullToString(dr["country_code"]);
+                            provinceItem.CountryName = ConvertHelper.NullToString(dr["country_name"]);
+                            provinceItem.CreatedBy = ConvertHelper.NullToString(dr["created_by"]);
+                            provinceItem.CreatedDate = ConvertHelper.NullToDateTime(dr["created_datetime"], DateTime.MinValue);
+                            provinceItem.ModifiedBy = ConvertHelper.NullToString(dr["modified_by"]);
+                            provinceItem.ModifiedDate = ConvertHelper.NullToDateTime(dr["modified_datetime"], DateTime.MinValue);
+                            result.Add(provinceItem);
                         }
                     }
                     if (!dr.IsClosed)
@@ -85,7 +85,7 @@ namespace Norrorix.DataAccess.Repository.Master
         /// </summary>
         public async Task<IEnumerable<ProvinceListDto>> GetPagedAsync(int page, int pageSize, string? sortBy, string? sortDir, int? id, string? name, bool? status, string? countryCode, string? countryName)
         {
-            var countries = new List<ProvinceListDto>();
+            var provinces = new List<ProvinceListDto>();
 
             await db.OpenAsync().ConfigureAwait(false);
 
@@ -169,17 +169,17 @@ namespace Norrorix.DataAccess.Repository.Master
                 {
                     while (await dr.ReadAsync().ConfigureAwait(false))
                     {
-                        var loginLog = new ProvinceListDto();
-                        loginLog.Id = ConvertHelper.NullToInt(dr["province_id"]);
-                        loginLog.Name = ConvertHelper.NullToString(dr["province_name"]);
-                        loginLog.Status = ConvertHelper.NullToBool(dr["is_active"], false);
-                        loginLog.CountryCode = ConvertHelper.NullToString(dr["country_code"]);
-                        loginLog.CountryName = ConvertHelper.NullToString(dr["country_name"]);
-                        loginLog.CreatedBy = ConvertHelper.NullToString(dr["created_by"]);
-                        loginLog.CreatedDate = ConvertHelper.NullToDateTime(dr["created_datetime"], DateTime.MinValue);
-                        loginLog.ModifiedBy = ConvertHelper.NullToString(dr["modified_by"]);
-                        loginLog.ModifiedDate = ConvertHelper.NullToDateTime(dr["modified_datetime"], DateTime.MinValue);
-                        countries.Add(loginLog);
+                        var provinceItem = new ProvinceListDto();
+                        provinceItem.Id = ConvertHelper.NullToInt(dr["province_id"]);
+                        provinceItem.Name = ConvertHelper.NullToString(dr["province_name"]);
+                        provinceItem.Status = ConvertHelper.NullToBool(dr["is_active"], false);
+                        provinceItem.CountryCode = ConvertHelper.NullToString(dr["country_code"]);
+                        provinceItem.CountryName = ConvertHelper.NullToString(dr["country_name"]);
+                        provinceItem.CreatedBy = ConvertHelper.NullToString(dr["created_by"]);
+                        provinceItem.CreatedDate = ConvertHelper.NullToDateTime(dr["created_datetime"], DateTime.MinValue);
+                        provinceItem.ModifiedBy = ConvertHelper.NullToString(dr["modified_by"]);
+                        provinceItem.ModifiedDate = ConvertHelper.NullToDateTime(dr["modified_datetime"], DateTime.MinValue);
+                        provinces.Add(provinceItem);
                     }
                 }
                 if (!dr.IsClosed)
@@ -187,7 +187,7 @@ namespace Norrorix.DataAccess.Repository.Master
                     await dr.CloseAsync().ConfigureAwait(false);
                 }
             }
-            return countries;
+            return provinces;
         }
 
         /// <summary>

@@ -107,7 +107,7 @@ namespace Norrorix.DataAccess.Repository.Master
         {
             // This method has no try block, so an exception from opening, building or reading
             // passes straight to the caller.
-            List<TerminalAreaListDto> cities = new List<TerminalAreaListDto>();
+            List<TerminalAreaListDto> areas = new List<TerminalAreaListDto>();
             await db.OpenAsync().ConfigureAwait(false);
             var whereClauses = new List<string>();
 
@@ -169,7 +169,7 @@ namespace Norrorix.DataAccess.Repository.Master
                 {
                     while (await dr.ReadAsync().ConfigureAwait(false))
                     {
-                        cities.Add(new TerminalAreaListDto
+                        areas.Add(new TerminalAreaListDto
                         {
                             Id = dr.GetGuid("terminal_area_id"),
                             Name = dr.GetString("name"),
@@ -190,7 +190,7 @@ namespace Norrorix.DataAccess.Repository.Master
                     await dr.CloseAsync().ConfigureAwait(false);
                 }
             }
-            return cities;
+            return areas;
         }
 
         /// <summary>

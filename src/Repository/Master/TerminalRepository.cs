@@ -79,7 +79,7 @@ public class TerminalRepository : ITerminalRepository
     /// </summary>
     public async Task<IEnumerable<TerminalListDto>> GetPagedAsync(int page, int pageSize, string sortBy, string sortDir, Guid? id, string? name, bool? status)
     {
-        var cities = new List<TerminalListDto>();
+        var terminals = new List<TerminalListDto>();
         await db.OpenAsync().ConfigureAwait(false);
 
         var query = new List<string>();
@@ -150,7 +150,7 @@ public class TerminalRepository : ITerminalRepository
                     ModifiedBy = dr.GetString("modified_by"),
                     ModifiedDate = dr.GetDateTime("modified_datetime", DateTime.MinValue),
                 };
-                cities.Add(item);
+                terminals.Add(item);
             }
         }
         if (!dr.IsClosed)
@@ -158,7 +158,7 @@ public class TerminalRepository : ITerminalRepository
             await dr.CloseAsync().ConfigureAwait(false);
         }
 
-        return cities;
+        return terminals;
     }
 
     /// <summary>
