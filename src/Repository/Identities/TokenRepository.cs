@@ -105,10 +105,9 @@ public class TokenRepository : ITokenRepository
             db.AddParameter("@t", token);
             db.AddParameter("@c", clientId);
 
-            var res = await db.ExecuteScalarAsync().ConfigureAwait(false);
             // count returns a bigint, which Convert.ToInt64 accepts. One matching row gives 1 > 0,
             // so the result is true; no match gives 0, so false.
-            return Convert.ToInt64(res) > 0;
+            return Convert.ToInt64(await db.ExecuteScalarAsync().ConfigureAwait(false)) > 0;
         }
         catch
         {

@@ -435,10 +435,8 @@ namespace Norrorix.DataAccess.Repository.Master
                 // The audit user sent for a create comes from CreatedBy.
                 db.AddParameter("@p_current_user", ConvertHelper.StringToDBNull(data.CreatedBy));
 
-                var res = await db.ExecuteScalarAsync().ConfigureAwait(false);
-
                 // Convert.ToInt32 turns a null scalar into 0.
-                result = Convert.ToInt32(res);
+                result = Convert.ToInt32(await db.ExecuteScalarAsync().ConfigureAwait(false));
 
                 await db.CommitTransactionAsync().ConfigureAwait(false);
 
@@ -477,9 +475,7 @@ namespace Norrorix.DataAccess.Repository.Master
                 // The audit user sent for an update comes from ModifiedBy, not CreatedBy.
                 db.AddParameter("@p_current_user", ConvertHelper.StringToDBNull(data.ModifiedBy));
 
-                var res = await db.ExecuteScalarAsync().ConfigureAwait(false);
-
-                result = Convert.ToInt32(res);
+                result = Convert.ToInt32(await db.ExecuteScalarAsync().ConfigureAwait(false));
 
                 await db.CommitTransactionAsync().ConfigureAwait(false);
 
@@ -512,9 +508,7 @@ namespace Norrorix.DataAccess.Repository.Master
                 // sent as its default value.
                 db.AddParameter("@p_id", data.Id);
 
-                var res = await db.ExecuteScalarAsync().ConfigureAwait(false);
-
-                result = Convert.ToInt32(res);
+                result = Convert.ToInt32(await db.ExecuteScalarAsync().ConfigureAwait(false));
 
                 await db.CommitTransactionAsync().ConfigureAwait(false);
 

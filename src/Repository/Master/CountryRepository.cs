@@ -411,9 +411,8 @@ public class CountryRepository : ICountryRepository
             db.AddParameter("@p_name", data.Name.StringToDBNull());
             db.AddParameter("@p_is_active", data.Status.BoolToDbNull());
             db.AddParameter("@p_current_user", data.CreatedBy.StringToDBNull());
-            object id = await db.ExecuteScalarAsync().ConfigureAwait(false);
 
-            result = Convert.ToInt32(id);
+            result = Convert.ToInt32(await db.ExecuteScalarAsync().ConfigureAwait(false));
 
             await db.CommitTransactionAsync().ConfigureAwait(false);
             return result;
@@ -447,9 +446,8 @@ public class CountryRepository : ICountryRepository
             db.AddParameter("@p_name", data.Name.StringToDBNull());
             db.AddParameter("@p_is_active", data.Status.BoolToDbNull());
             db.AddParameter("@p_current_user", data.ModifiedBy.StringToDBNull());
-            object id = await db.ExecuteScalarAsync().ConfigureAwait(false);
 
-            result= Convert.ToInt32(id);
+            result= Convert.ToInt32(await db.ExecuteScalarAsync().ConfigureAwait(false));
 
             await db.CommitTransactionAsync().ConfigureAwait(false);
             return result;
@@ -479,9 +477,8 @@ public class CountryRepository : ICountryRepository
             // Unlike insert and update, the code is passed as is, so a null code is sent without
             // DBNull conversion.
             db.AddParameter("@p_code", data.Code);
-            object id = await db.ExecuteScalarAsync().ConfigureAwait(false);
 
-            result = Convert.ToInt32(id);
+            result = Convert.ToInt32(await db.ExecuteScalarAsync().ConfigureAwait(false));
 
             await db.CommitTransactionAsync().ConfigureAwait(false);
             return result;

@@ -455,11 +455,10 @@ namespace Norrorix.DataAccess.Repository.Master
                 db.AddParameter("@p_remark", data.Remark.ToDBNull());
                 db.AddParameter("@p_current_user", data.CreatedBy.ToDBNull(true));
 
-                var obj = await db.ExecuteScalarAsync().ConfigureAwait(false);
                 // The scalar returned by the function becomes the result. Convert.ToInt32 gives 0
                 // for a null object and throws for DBNull, and either way the commit is skipped if
                 // it throws.
-                result = Convert.ToInt32(obj);
+                result = Convert.ToInt32(await db.ExecuteScalarAsync().ConfigureAwait(false));
                 await db.CommitTransactionAsync().ConfigureAwait(false);
                 return result;
             }
@@ -497,8 +496,7 @@ namespace Norrorix.DataAccess.Repository.Master
                 // The modifying user is the one recorded as current user for the update.
                 db.AddParameter("@p_current_user", data.ModifiedBy.ToDBNull());
 
-                var obj = await db.ExecuteScalarAsync().ConfigureAwait(false);
-                result = Convert.ToInt32(obj);
+                result = Convert.ToInt32(await db.ExecuteScalarAsync().ConfigureAwait(false));
                 await db.CommitTransactionAsync().ConfigureAwait(false);
                 return result;
             }
@@ -525,8 +523,7 @@ namespace Norrorix.DataAccess.Repository.Master
 
                 db.AddParameter("@p_id", data.Id.ToDBNull());
 
-                var obj = await db.ExecuteScalarAsync().ConfigureAwait(false);
-                result = Convert.ToInt32(obj);
+                result = Convert.ToInt32(await db.ExecuteScalarAsync().ConfigureAwait(false));
                 await db.CommitTransactionAsync().ConfigureAwait(false);
                 return result;
             }

@@ -234,9 +234,8 @@ public class PriceRepository : IPriceRepository
 
             db.CommandText = sqlBuilder.ToString();
 
-            var result = await db.ExecuteScalarAsync();
             // COUNT(*) comes back as a 64-bit value, so it is narrowed to int here.
-            return Convert.ToInt32(result);
+            return Convert.ToInt32(await db.ExecuteScalarAsync());
         }
         catch
         {
@@ -296,10 +295,9 @@ public class PriceRepository : IPriceRepository
             db.CommandText = "SELECT * FROM master.fn_price_check_id_exists(@p_id)";
             db.AddParameter("@p_id", priceId);
 
-            object result = await db.ExecuteScalarAsync().ConfigureAwait(false);
             // A null or DB null scalar is read as false, so a missing row reports that the id does
             // not exist.
-            return result.NullToBool(false);
+            return (await db.ExecuteScalarAsync().ConfigureAwait(false)).NullToBool(false);
         }
         catch
         {
@@ -371,10 +369,9 @@ public class PriceRepository : IPriceRepository
             db.AddParameter("@p_remark", data.Remark.ToDBNull());
             db.AddParameter("@p_current_user", data.CreatedBy.StringToDBNull());
 
-            var insertResult = await db.ExecuteScalarAsync().ConfigureAwait(false);
             // The function's scalar result is returned as an int. Convert.ToInt32 turns a plain
             // null into 0.
-            result = Convert.ToInt32(insertResult);
+            result = Convert.ToInt32(await db.ExecuteScalarAsync().ConfigureAwait(false));
             await db.CommitTransactionAsync().ConfigureAwait(false);
             return result;
         }
@@ -408,8 +405,7 @@ public class PriceRepository : IPriceRepository
             db.AddParameter("@p_remark", data.Remark.ToDBNull());
             db.AddParameter("@p_current_user", data.ModifiedBy.ToDBNull());
 
-            var insertResult = await db.ExecuteScalarAsync().ConfigureAwait(false);
-            result = Convert.ToInt32(insertResult);
+            result = Convert.ToInt32(await db.ExecuteScalarAsync().ConfigureAwait(false));
             await db.CommitTransactionAsync().ConfigureAwait(false);
             return result;
         }
@@ -435,8 +431,7 @@ public class PriceRepository : IPriceRepository
             db.CommandText = "SELECT master.fn_price_delete(@p_id)";
             db.AddParameter("@p_id", data.Id.ToDBNull());
 
-            var insertResult = await db.ExecuteScalarAsync().ConfigureAwait(false);
-            result = Convert.ToInt32(insertResult);
+            result = Convert.ToInt32(await db.ExecuteScalarAsync().ConfigureAwait(false));
             await db.CommitTransactionAsync().ConfigureAwait(false);
             return result;
         }

@@ -424,8 +424,7 @@ namespace Norrorix.DataAccess.Repository.Master
                 await db.OpenAsync().ConfigureAwait(false);
                 db.CommandText = "SELECT * FROM master.fn_province_check_id_exists(@p_id)";
                 db.AddParameter("@p_id", provinceId);
-                var result = await db.ExecuteScalarAsync().ConfigureAwait(false);
-                return ConvertHelper.NullToBool(result, false);
+                return ConvertHelper.NullToBool(await db.ExecuteScalarAsync().ConfigureAwait(false), false);
             }
             catch
             {
@@ -500,9 +499,7 @@ namespace Norrorix.DataAccess.Repository.Master
                 // same position.
                 db.AddParameter("@p_current_user", ConvertHelper.StringToDBNull(data.CreatedBy));
 
-                var rowEffect = await db.ExecuteScalarAsync().ConfigureAwait(false);
-
-                result = Convert.ToInt32(rowEffect);
+                result = Convert.ToInt32(await db.ExecuteScalarAsync().ConfigureAwait(false));
                 // Commit happens only after the scalar has been converted, so a result that cannot
                 // be converted to int rolls the insert back.
                 await db.CommitTransactionAsync().ConfigureAwait(false);
@@ -538,9 +535,7 @@ namespace Norrorix.DataAccess.Repository.Master
                 db.AddParameter("@p_country_code", ConvertHelper.StringToDBNull(data.CountryCode));
                 db.AddParameter("@p_current_user", ConvertHelper.StringToDBNull(data.ModifiedBy));
 
-                var rowEffect = await db.ExecuteScalarAsync().ConfigureAwait(false);
-
-                result = Convert.ToInt32(rowEffect);
+                result = Convert.ToInt32(await db.ExecuteScalarAsync().ConfigureAwait(false));
                 await db.CommitTransactionAsync().ConfigureAwait(false);
                 return result;
             }
@@ -570,9 +565,7 @@ namespace Norrorix.DataAccess.Repository.Master
                 db.CommandText = "SELECT master.fn_province_delete(@p_id)";
                 db.AddParameter("@p_id", data.Id);
 
-                var rowEffect = await db.ExecuteScalarAsync().ConfigureAwait(false);
-
-                result = Convert.ToInt32(rowEffect);
+                result = Convert.ToInt32(await db.ExecuteScalarAsync().ConfigureAwait(false));
                 await db.CommitTransactionAsync().ConfigureAwait(false);
                 return result;
             }

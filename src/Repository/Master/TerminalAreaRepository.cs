@@ -393,8 +393,7 @@ namespace Norrorix.DataAccess.Repository.Master
                 db.AddParameter("@p_current_user", data.CreatedBy.ToDBNull(true));
                 // The scalar returned by the function is converted to int and returned as the
                 // affected-row count. A null result converts to 0.
-                object? v = await db.ExecuteScalarAsync().ConfigureAwait(false);
-                result = Convert.ToInt32(v);
+                result = Convert.ToInt32(await db.ExecuteScalarAsync().ConfigureAwait(false));
 
                 // Commit transaction after all operations succeed
                 await db.CommitTransactionAsync().ConfigureAwait(false);
@@ -437,9 +436,8 @@ namespace Norrorix.DataAccess.Repository.Master
                 // ModifiedBy is passed as the current user, and it is the audit value the update
                 // records.
                 db.AddParameter("@p_current_user", data.ModifiedBy.ToDBNull());
-                object? v = await db.ExecuteScalarAsync().ConfigureAwait(false);
                 // A null scalar converts to 0, which callers can read as "no row updated".
-                result = Convert.ToInt32(v);
+                result = Convert.ToInt32(await db.ExecuteScalarAsync().ConfigureAwait(false));
 
                 // Commit transaction after all operations succeed
                 await db.CommitTransactionAsync().ConfigureAwait(false);
@@ -476,8 +474,7 @@ namespace Norrorix.DataAccess.Repository.Master
                 // 1. Delete terminal_area record
                 db.CommandText = "SELECT master.fn_terminal_area_delete(@p_id)";
                 db.AddParameter("@p_id", data.Id.ToDBNull());
-                object? v = await db.ExecuteScalarAsync().ConfigureAwait(false);
-                result = Convert.ToInt32(v);
+                result = Convert.ToInt32(await db.ExecuteScalarAsync().ConfigureAwait(false));
 
                 // Commit transaction after all operations succeed
                 await db.CommitTransactionAsync().ConfigureAwait(false);

@@ -260,9 +260,7 @@ public class TerminalRepository : ITerminalRepository
             db.CommandText = "SELECT * FROM master.fn_terminal_check_id_exists(@p_id)";
             db.AddParameter("@p_id", id);
 
-            var result = await db.ExecuteScalarAsync().ConfigureAwait(false);
-
-            return ConvertHelper.NullToBool(result);
+            return ConvertHelper.NullToBool(await db.ExecuteScalarAsync().ConfigureAwait(false));
         }
         catch
         {
@@ -281,9 +279,7 @@ public class TerminalRepository : ITerminalRepository
             db.CommandText = "SELECT * FROM master.fn_terminal_check_name_exists(@p_name::citext)";
             db.AddParameter("@p_name", name);
 
-            var result = await db.ExecuteScalarAsync(System.Threading.CancellationToken.None).ConfigureAwait(false);
-
-            return ConvertHelper.NullToBool(result);
+            return ConvertHelper.NullToBool(await db.ExecuteScalarAsync(System.Threading.CancellationToken.None).ConfigureAwait(false));
         }
         catch
         {
@@ -356,9 +352,7 @@ public class TerminalRepository : ITerminalRepository
             // The audit user goes through StringToDBNull, while the other values use ToDBNull.
             db.AddParameter("@p_current_user", data.CreatedBy.StringToDBNull());
 
-            var response = await db.ExecuteScalarAsync().ConfigureAwait(false);
-
-            result = Convert.ToInt32(response);
+            result = Convert.ToInt32(await db.ExecuteScalarAsync().ConfigureAwait(false));
 
             await db.CommitTransactionAsync().ConfigureAwait(false);
             return result;
@@ -392,9 +386,7 @@ public class TerminalRepository : ITerminalRepository
             db.AddParameter("@p_remark", data.Remark.StringToDBNull());
             db.AddParameter("@p_current_user", data.ModifiedBy.StringToDBNull());
 
-            var response = await db.ExecuteScalarAsync().ConfigureAwait(false);
-
-            result = Convert.ToInt32(response);
+            result = Convert.ToInt32(await db.ExecuteScalarAsync().ConfigureAwait(false));
 
             await db.CommitTransactionAsync().ConfigureAwait(false);
             return result;
@@ -422,9 +414,7 @@ public class TerminalRepository : ITerminalRepository
             db.AddParameter("@p_id", data.Id.ToDBNull());
 
 
-            var response = await db.ExecuteScalarAsync().ConfigureAwait(false);
-
-            result = Convert.ToInt32(response);
+            result = Convert.ToInt32(await db.ExecuteScalarAsync().ConfigureAwait(false));
 
             await db.CommitTransactionAsync().ConfigureAwait(false);
 

@@ -111,8 +111,7 @@ namespace Norrorix.DataAccess.Repository.Master.Externals
                 db.CommandType = CommandType.Text;
                 db.AddParameter("@p_sgc", sgc);
 
-                var result = await db.ExecuteScalarAsync().ConfigureAwait(false);
-                return ConvertHelper.NullToBool(result);
+                return ConvertHelper.NullToBool(await db.ExecuteScalarAsync().ConfigureAwait(false));
             }
             catch
             {
