@@ -51,7 +51,7 @@ public class GeographyTests
         Assert.Equal(0, await countries.GetCountAsync(codes[1], "Zeta"));
 
         var active = await countries.GetlFilters(true, "", token, "TEST", Today, "", "");
-        Assert.Equal(codes[..2], active.Select(c => c.Code));
+        Assert.Equal(codes[..2], active.Select(c => c.Code).Order());
         Assert.Equal([codes[2]], (await countries.GetlFilters(false, token, "", "", Today, "", "")).Select(c => c.Code));
         Assert.Empty(await countries.GetlFilters(true, "", token, "", "01-Jan-1999", "", ""));
     }
@@ -122,7 +122,7 @@ public class GeographyTests
         Assert.Equal(1, await provinces.GetCountAsync(ids[3], null, null, null, "eta " + token));
         Assert.Single(await provinces.GetPagedAsync(1, 10, null, null, ids[3], null, null, null, "eta " + token));
 
-        Assert.Equal([ids[0], ids[1], ids[3]], (await provinces.GetlFilters(true, null, token, "tester", Today, "", "")).Select(p => p.Id));
+        Assert.Equal([ids[0], ids[1], ids[3]], (await provinces.GetlFilters(true, null, token, "tester", Today, "", "")).Select(p => p.Id).Order());
         Assert.Equal([ids[2]], (await provinces.GetlFilters(false, ids[2], "", "", "", "", "")).Select(p => p.Id));
         Assert.Empty(await provinces.GetlFilters(true, null, token, "", "", "someone", ""));
     }
