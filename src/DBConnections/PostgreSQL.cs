@@ -216,13 +216,13 @@ public class PostgreSQL : IDatabaseManager
 
             if (dbType.HasValue) param.NpgsqlDbType = dbType.Value;
 
-            // --- DETECT ARRAY ---
+            // Detect an array
             if (value is Array && value is not byte[] && param is not null)
             {
                 param.NpgsqlDbType = NpgsqlDbType.Array | InferPgType(value);
             }
 
-            // --- DETECT BYTEA ---
+            // Detect bytea
             if (value is byte[] bytes)
             {
                 param.DbType = DbType.Binary;

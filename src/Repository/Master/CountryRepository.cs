@@ -77,7 +77,7 @@ public class CountryRepository : ICountryRepository
         List<Country> countries = new();
         await db.OpenAsync().ConfigureAwait(false);
 
-        // ✅ Build dynamic WHERE clause safely
+        // Build dynamic WHERE clause safely
         List<string> filters = new();
         // Blank or whitespace filters add no condition, so both empty returns the whole table in
         // sorted pages.
@@ -100,7 +100,7 @@ public class CountryRepository : ICountryRepository
         // matching both.
         if (filters.Count > 0) sql.Append(" WHERE " + string.Join(" AND ", filters));
 
-        // ✅ Whitelist sortable columns (prevents SQL injection)
+        // Whitelist sortable columns (prevents SQL injection)
         HashSet<string> allowedSortColumns = new(StringComparer.OrdinalIgnoreCase)
             { "country_code","country_name","is_active","created_by","created_datetime","modified_by","modified_datetime" };
 
@@ -115,7 +115,7 @@ public class CountryRepository : ICountryRepository
         sortDir = (sortDir?.ToLower() == "desc") ? "DESC" : "ASC";
         sql.Append($" ORDER BY {sortBy} {sortDir}");
 
-        // ✅ Pagination
+        // Pagination
         sql.Append(" LIMIT @pageSize OFFSET @offset");
 
         db.CommandText = sql.ToString();
@@ -163,7 +163,7 @@ public class CountryRepository : ICountryRepository
         {
             await db.OpenAsync().ConfigureAwait(false);
 
-            // ✅ Build dynamic WHERE clause safely
+            // Build dynamic WHERE clause safely
             List<string> filters = new();
             if (!string.IsNullOrWhiteSpace(code))
             {

@@ -381,7 +381,7 @@ namespace Norrorix.DataAccess.Repository.Master
                 // Start transaction
                 await db.BeginTransactionAsync().ConfigureAwait(false);
 
-                // 1. Insert into terminal_area table
+                // Insert into terminal_area table
                 db.CommandText = "SELECT master.fn_terminal_area_create(@p_id, @p_terminal_id, @p_name, @p_is_active, @p_remark, @p_current_user)";
                 db.AddParameter("@p_id", data.Id.ToDBNull());
                 db.AddParameter("@p_terminal_id", data.TerminalId.ToDBNull());
@@ -427,7 +427,7 @@ namespace Norrorix.DataAccess.Repository.Master
                 // Start transaction
                 await db.BeginTransactionAsync().ConfigureAwait(false);
 
-                // 1. Update record in terminal_area table
+                // Update record in terminal_area table
                 db.CommandText = "SELECT master.fn_terminal_area_update(@p_id, @p_name, @p_is_active, @p_remark, @p_current_user)";
                 db.AddParameter("@p_id", data.Id.ToDBNull());
                 db.AddParameter("@p_name", data.Name.ToDBNull());
@@ -471,7 +471,7 @@ namespace Norrorix.DataAccess.Repository.Master
                 // Start transaction
                 await db.BeginTransactionAsync().ConfigureAwait(false);
 
-                // 1. Delete terminal_area record
+                // Delete terminal_area record
                 db.CommandText = "SELECT master.fn_terminal_area_delete(@p_id)";
                 db.AddParameter("@p_id", data.Id.ToDBNull());
                 result = Convert.ToInt32(await db.ExecuteScalarAsync().ConfigureAwait(false));
