@@ -46,11 +46,9 @@ namespace Norrorix.DataAccess.Repository.Master
                     // returned.
                     if (dr is not null && dr.HasRows)
                     {
-                        CityListDto? data;
-
                         while (await dr.ReadAsync().ConfigureAwait(false))
                         {
-                            data = new CityListDto();
+                            var data = new CityListDto();
 
                             data.Id = ConvertHelper.NullToInt(dr["city_id"]);
                             data.Name = ConvertHelper.NullToString(dr["city_name"]);
@@ -178,11 +176,9 @@ namespace Norrorix.DataAccess.Repository.Master
                 // null.
                 if (dr is not null && dr.HasRows)
                 {
-                    CityListDto? data;
-
                     while (await dr.ReadAsync().ConfigureAwait(false))
                     {
-                        data = new CityListDto();
+                        var data = new CityListDto();
 
                         data.Id = ConvertHelper.NullToInt(dr["city_id"]);
                         data.Name = ConvertHelper.NullToString(dr["city_name"]);
@@ -384,11 +380,9 @@ namespace Norrorix.DataAccess.Repository.Master
                 {
                     if (dr is not null && dr.HasRows)
                     {
-                        CityLookupDto? data;
-
                         while (await dr.ReadAsync().ConfigureAwait(false))
                         {
-                            data = new CityLookupDto();
+                            var data = new CityLookupDto();
 
                             data.Id = ConvertHelper.NullToInt(dr["city_id"]);
                             data.Name = ConvertHelper.NullToString(dr["city_name"]);
