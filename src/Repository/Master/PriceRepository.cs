@@ -22,7 +22,7 @@ namespace Norrorix.DataAccess.Repository.Master;
 /// </summary>
 public class PriceRepository : IPriceRepository
 {
-    private readonly Norrorix.DataAccess.DBConnections.PostgreSQL db;
+    private readonly PostgreSQL db;
     private readonly ILogger<IProvinceRepository> _logger;
 
     public PriceRepository(ILogger<IProvinceRepository> logger, PostgreSQL dbConnection)
@@ -46,7 +46,7 @@ public class PriceRepository : IPriceRepository
             await db.ExecuteReaderAsync().ConfigureAwait(false);
             // DBReader is cast to the Npgsql reader type so the async read and close calls are
             // available.
-            using (Npgsql.NpgsqlDataReader dr = db.DBReader as Npgsql.NpgsqlDataReader)
+            using (NpgsqlDataReader dr = db.DBReader as NpgsqlDataReader)
             {
                 if (dr.HasRows)
                 {
@@ -254,7 +254,7 @@ public class PriceRepository : IPriceRepository
             db.AddParameter("@p_id", id);
 
             await db.ExecuteReaderAsync().ConfigureAwait(false);
-            using (Npgsql.NpgsqlDataReader dr = db.DBReader as Npgsql.NpgsqlDataReader)
+            using (NpgsqlDataReader dr = db.DBReader as NpgsqlDataReader)
             {
                 // Only the first row is read. When no row comes back, the method returns null
                 // rather than an empty object.
@@ -321,7 +321,7 @@ public class PriceRepository : IPriceRepository
             db.CommandType = CommandType.Text;
 
             await db.ExecuteReaderAsync().ConfigureAwait(false);
-            using (Npgsql.NpgsqlDataReader dr = db.DBReader as Npgsql.NpgsqlDataReader)
+            using (NpgsqlDataReader dr = db.DBReader as NpgsqlDataReader)
             {
                 if (dr.HasRows)
                 {

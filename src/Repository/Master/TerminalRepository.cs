@@ -114,7 +114,7 @@ public class TerminalRepository : ITerminalRepository
         // Column names cannot be bound as parameters, so sortBy is interpolated into the SQL. This
         // allow-list is the only thing keeping it to known columns; anything else falls back to
         // terminal_id.
-        var allowedSort = new HashSet<string>(System.StringComparer.OrdinalIgnoreCase)
+        var allowedSort = new HashSet<string>(StringComparer.OrdinalIgnoreCase)
         {"terminal_id", "name", "is_active", "created_by", "created_datetime", "modified_by", "modified_datetime"};
 
         if (string.IsNullOrWhiteSpace(sortBy) || !allowedSort.Contains(sortBy))
